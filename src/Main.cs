@@ -64,10 +64,10 @@ namespace Vacuum
 						for (int i = num; i <= num2; i++)
 						{
 							DirectoryInfo directoryInfo = directories[i];
-							bool flag2 = regex.IsMatch(directoryInfo.ToString());
+							bool flag2 = directoryInfo.Name.StartsWith("15.0_") && regex.IsMatch(directoryInfo.Name.Substring(5));
 							if (flag2)
 							{
-								path = text + "\\15.0_" + directoryInfo.ToString();
+								path = text + "\\" + directoryInfo.Name;
 								TextBox textBox = txtLog;
 								TextBox textBox2 = textBox;
 								textBox.Text = textBox2.Text + "Path Located:\r\n" + path + "\r\n";
