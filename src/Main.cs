@@ -103,6 +103,7 @@ namespace Vacuum
 		{
 			try
 			{
+				BtnClean.Enabled = false;
 				new Thread((ThreadStart)delegate
 				{
 					MemoryStream memoryStream = new MemoryStream(Resources.effect);
@@ -134,15 +135,20 @@ namespace Vacuum
 					strUserHivePath = path + "\\privateregistry.bin";
 					strLoadedHiveName = "VS2017PrivateRegistry";
 					retVal = API.RegLoadKey(-2147483645, ref strLoadedHiveName, ref strUserHivePath);
+					if (retVal != 0)
+					{
+						throw new Win32Exception(retVal);
+					}
+					string instance = path.Split('\\').Last();
 					TextBox textBox3 = txtLog;
 					textBox2 = textBox3;
 					textBox3.Text = textBox2.Text + "Registry Hive successfully loaded...\r\n";
 					regKey = MyProject.Computer.Registry.Users.OpenSubKey(strLoadedHiveName, true);
-					key1 = regKey.OpenSubKey("Software\\Microsoft\\VisualStudio\\15.0_28f2ca4f\\MRUItems\\{01235aad-8f1b-429f-9d02-61a0101ea275}\\Items", true);
-					key2 = regKey.OpenSubKey("Software\\Microsoft\\VisualStudio\\15.0_28f2ca4f\\MRUItems\\{699ae8f1-ac3f-44b6-8dd1-2f8af0e31311}\\Items", true);
-					key3 = regKey.OpenSubKey("Software\\Microsoft\\VisualStudio\\15.0_28f2ca4f\\MRUItems\\{a9c4a31f-f9cb-47a9-abc0-49ce82d0b3ac}\\Items", true);
-					key4 = regKey.OpenSubKey("Software\\Microsoft\\VisualStudio\\15.0_28f2ca4f\\NewProjectDialog\\MRUSettingsLocalProjectLocationEntries", true);
-					key5 = regKey.OpenSubKey("Software\\Microsoft\\VisualStudio\\15.0_28f2ca4f\\NewProjectDialog\\MRUSettingsRecentlyUsedTemplates", true);
+					key1 = regKey.OpenSubKey("Software\\Microsoft\\VisualStudio\\" + instance + "\\MRUItems\\{01235aad-8f1b-429f-9d02-61a0101ea275}\\Items", true);
+					key2 = regKey.OpenSubKey("Software\\Microsoft\\VisualStudio\\" + instance + "\\MRUItems\\{699ae8f1-ac3f-44b6-8dd1-2f8af0e31311}\\Items", true);
+					key3 = regKey.OpenSubKey("Software\\Microsoft\\VisualStudio\\" + instance + "\\MRUItems\\{a9c4a31f-f9cb-47a9-abc0-49ce82d0b3ac}\\Items", true);
+					key4 = regKey.OpenSubKey("Software\\Microsoft\\VisualStudio\\" + instance + "\\NewProjectDialog\\MRUSettingsLocalProjectLocationEntries", true);
+					key5 = regKey.OpenSubKey("Software\\Microsoft\\VisualStudio\\" + instance + "\\NewProjectDialog\\MRUSettingsRecentlyUsedTemplates", true);
 					textBox3 = txtLog;
 					textBox2 = textBox3;
 					textBox3.Text = textBox2.Text + "Clean Process Started...\r\n";
@@ -218,8 +224,10 @@ namespace Vacuum
 					string text6 = "[]";
 					XmlDocument xmlDocument = new XmlDocument();
 					xmlDocument.XmlResolver = null;
-					FileStream fileStream = new FileStream(path + "\\ApplicationPrivateSettings.xml", FileMode.Open, FileAccess.ReadWrite);
-					xmlDocument.Load(fileStream);
+					using (FileStream fileStream = new FileStream(path + "\\ApplicationPrivateSettings.xml", FileMode.Open, FileAccess.ReadWrite))
+					{
+						xmlDocument.Load(fileStream);
+					}
 					checked
 					{
 						foreach (object obj in xmlDocument.SelectNodes("//collection"))
@@ -232,7 +240,6 @@ namespace Vacuum
 							}
 						}
 						xmlDocument.PreserveWhitespace = true;
-						fileStream.Close();
 						xmlDocument.Save(path + "\\ApplicationPrivateSettings.xml");
 						wait(2000);
 						textBox3 = txtLog;
@@ -293,6 +300,15 @@ namespace Vacuum
 				TextBox textBox4 = txtLog;
 				TextBox textBox2 = textBox4;
 				textBox4.Text = textBox2.Text + ex2.ToString() + "\r\n";
+				BtnClean.Enabled = true;
+				foreach (RegistryKey key in new[] { key1, key2, key3, key4, key5, regKey })
+				{
+					key?.Close();
+				}
+				if (retVal == 0)
+				{
+					retVal = API.RegUnLoadKey(-2147483645, ref strLoadedHiveName);
+				}
 				ProjectData.ClearProjectError();
 			}
 		}

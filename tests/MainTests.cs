@@ -10,8 +10,8 @@ namespace Vacuum.Tests
 	// Runs Main as the program does, on a LocalApplicationData ($XDG_DATA_HOME) and a Mono registry that each test lays out.
 	public class MainTests
 	{
-		private const string Instance = "15.0_28f2ca4f";
-		private const string Keys = "privateregistry.bin/software/microsoft/visualstudio/15.0_28f2ca4f/";
+		private const string Instance = "15.0_1a2b3c4d";
+		private const string Keys = "privateregistry.bin/software/microsoft/visualstudio/" + Instance + "/";
 		private static readonly string[] MruItems =
 		{
 			"mruitems/{01235aad-8f1b-429f-9d02-61a0101ea275}/items",
@@ -92,9 +92,15 @@ namespace Vacuum.Tests
 				WriteKey(Path.Combine(instance, Keys + key), "Value0", "MaxCount", "LastValue");
 			}
 			string settings = Path.Combine(instance, "ApplicationPrivateSettings.xml");
-			File.WriteAllText(settings, "<content><indexed><collection name=\"CodeContainers.Offline\"><value name=\"value\">[{\"Key\":\"C:\\\\a.sln\"}]</value></collection><collection name=\"Other\"><value name=\"value\">[1]</value></collection></indexed></content>");
+			File.WriteAllText(settings, "<content><indexed>");
 			using (Main main = Start())
 			{
+				main.BtnClean.PerformClick();
+				Assert.Contains("System.Xml.XmlException", main.txtLog.Text);
+				Assert.True(main.BtnClean.Enabled);
+				Assert.False(Directory.Exists(Path.Combine(Registry, "Users", "vs2017privateregistry")));
+				File.WriteAllText(settings, "<content><indexed><collection name=\"CodeContainers.Offline\"><value name=\"value\">[{\"Key\":\"C:\\\\a.sln\"}]</value></collection><collection name=\"Other\"><value name=\"value\">[1]</value></collection></indexed></content>");
+				main.BeginInvoke((Action)main.BtnClean.PerformClick); // a second click, while the first waits
 				main.BtnClean.PerformClick();
 				Assert.EndsWith("### Finished !!! ###", main.txtLog.Text);
 				Assert.False(main.BtnClean.Enabled);
@@ -115,13 +121,14 @@ namespace Vacuum.Tests
 		}
 
 		[Fact]
-		public void CleanWithoutAnInstanceFolderLogsTheException()
+		public void CleanWithoutAnInstanceFolderLogsThatTheHiveFailedToLoad()
 		{
 			Layout("Packages");
 			using (Main main = Start())
 			{
 				main.BtnClean.PerformClick();
-				Assert.Contains("System.NullReferenceException", main.txtLog.Text);
+				Assert.Contains("System.ComponentModel.Win32Exception", main.txtLog.Text);
+				Assert.DoesNotContain("successfully loaded", main.txtLog.Text);
 				Assert.DoesNotContain("### Finished !!! ###", main.txtLog.Text);
 				Assert.True(main.BtnClean.Enabled);
 			}
