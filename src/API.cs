@@ -21,7 +21,7 @@ namespace Vacuum
         [DllImport("advapi32", CharSet = System.Runtime.InteropServices.CharSet.Ansi, SetLastError = true)]
         public static extern int AdjustTokenPrivileges(IntPtr TokenHandle, int DisableAllPrivileges, ref TOKEN_PRIVILEGES NewState, int BufferLength, ref TOKEN_PRIVILEGES PreviousState, ref int ReturnLength);
 
-        public const UInt32 TOKEN_ADJUST_PRIVLEGES = 0x20;
+        public const UInt32 TOKEN_ADJUST_PRIVILEGES = 0x20;
         public const UInt32 TOKEN_QUERY = 0x8;
         public const UInt32 SE_PRIVILEGE_ENABLED = 0x2;
 

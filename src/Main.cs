@@ -115,13 +115,13 @@ namespace Vacuum
 				TextBox textBox2 = textBox;
 				textBox.Text = textBox2.Text + "Mouting Hive...\r\n";
 				hProcess = API.GetCurrentProcess();
-				retVal = API.OpenProcessToken(hProcess, 40u, ref API.MyToken);
+				retVal = API.OpenProcessToken(hProcess, API.TOKEN_ADJUST_PRIVILEGES | API.TOKEN_QUERY, ref API.MyToken);
 				API.LUID restoreLuid = default(API.LUID);
 				API.LUID backupLuid = default(API.LUID);
-				retVal = API.LookupPrivilegeValue(null, "SeRestorePrivilege", ref restoreLuid);
-				retVal = API.LookupPrivilegeValue(null, "SeBackupPrivilege", ref backupLuid);
+				retVal = API.LookupPrivilegeValue(null, API.SE_RESTORE_NAME, ref restoreLuid);
+				retVal = API.LookupPrivilegeValue(null, API.SE_BACKUP_NAME, ref backupLuid);
 				API.TP1.PrivilegeCount = 1u;
-				API.TP1.Privileges.attributes = 2u;
+				API.TP1.Privileges.attributes = API.SE_PRIVILEGE_ENABLED;
 				API.TP1.Privileges.luid = restoreLuid;
 				API.TOKEN_PRIVILEGES prevstate = default(API.TOKEN_PRIVILEGES);
 				int length = 0;
@@ -129,12 +129,12 @@ namespace Vacuum
 				{
 					retVal = API.AdjustTokenPrivileges(API.MyToken, 0, ref API.TP1, API.TP1.Size(), ref prevstate, ref length);
 					API.TP2.PrivilegeCount = 1u;
-					API.TP2.Privileges.attributes = 2u;
+					API.TP2.Privileges.attributes = API.SE_PRIVILEGE_ENABLED;
 					API.TP2.Privileges.luid = backupLuid;
 					retVal = API.AdjustTokenPrivileges(API.MyToken, 0, ref API.TP2, API.TP2.Size(), ref prevstate, ref length);
 					strUserHivePath = path + "\\privateregistry.bin";
 					strLoadedHiveName = "VS2017PrivateRegistry";
-					retVal = API.RegLoadKey(-2147483645, ref strLoadedHiveName, ref strUserHivePath);
+					retVal = API.RegLoadKey(API.HKEY_USERS, ref strLoadedHiveName, ref strUserHivePath);
 					if (retVal != 0)
 					{
 						throw new Win32Exception(retVal);
@@ -285,7 +285,7 @@ namespace Vacuum
 						bool flag19 = retVal == 0;
 						if (flag19)
 						{
-							retVal = API.RegUnLoadKey(-2147483645, ref strLoadedHiveName);
+							retVal = API.RegUnLoadKey(API.HKEY_USERS, ref strLoadedHiveName);
 						}
 						textBox3 = txtLog;
 						textBox2 = textBox3;
@@ -307,7 +307,7 @@ namespace Vacuum
 				}
 				if (retVal == 0)
 				{
-					retVal = API.RegUnLoadKey(-2147483645, ref strLoadedHiveName);
+					retVal = API.RegUnLoadKey(API.HKEY_USERS, ref strLoadedHiveName);
 				}
 				ProjectData.ClearProjectError();
 			}
