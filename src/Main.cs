@@ -68,12 +68,8 @@ namespace Vacuum
 							if (flag2)
 							{
 								path = text + "\\" + directoryInfo.Name;
-								TextBox textBox = txtLog;
-								TextBox textBox2 = textBox;
-								textBox.Text = textBox2.Text + "Path Located:\r\n" + path + "\r\n";
-								TextBox textBox3 = txtLog;
-								textBox2 = textBox3;
-								textBox3.Text = textBox2.Text + "### Press Clean to start the process... ###\r\n";
+								txtLog.Text += "Path Located:\r\n" + path + "\r\n";
+								txtLog.Text += "### Press Clean to start the process... ###\r\n";
 							}
 						}
 					}
@@ -111,9 +107,7 @@ namespace Vacuum
 					waveOut.Init(waveProvider);
 					waveOut.Play();
 				}).Start();
-				TextBox textBox = txtLog;
-				TextBox textBox2 = textBox;
-				textBox.Text = textBox2.Text + "Mouting Hive...\r\n";
+				txtLog.Text += "Mouting Hive...\r\n";
 				hProcess = API.GetCurrentProcess();
 				retVal = API.OpenProcessToken(hProcess, API.TOKEN_ADJUST_PRIVILEGES | API.TOKEN_QUERY, ref API.MyToken);
 				API.LUID restoreLuid = default(API.LUID);
@@ -140,18 +134,14 @@ namespace Vacuum
 						throw new Win32Exception(retVal);
 					}
 					string instance = path.Split('\\').Last();
-					TextBox textBox3 = txtLog;
-					textBox2 = textBox3;
-					textBox3.Text = textBox2.Text + "Registry Hive successfully loaded...\r\n";
+					txtLog.Text += "Registry Hive successfully loaded...\r\n";
 					regKey = MyProject.Computer.Registry.Users.OpenSubKey(strLoadedHiveName, true);
 					key1 = regKey.OpenSubKey("Software\\Microsoft\\VisualStudio\\" + instance + "\\MRUItems\\{01235aad-8f1b-429f-9d02-61a0101ea275}\\Items", true);
 					key2 = regKey.OpenSubKey("Software\\Microsoft\\VisualStudio\\" + instance + "\\MRUItems\\{699ae8f1-ac3f-44b6-8dd1-2f8af0e31311}\\Items", true);
 					key3 = regKey.OpenSubKey("Software\\Microsoft\\VisualStudio\\" + instance + "\\MRUItems\\{a9c4a31f-f9cb-47a9-abc0-49ce82d0b3ac}\\Items", true);
 					key4 = regKey.OpenSubKey("Software\\Microsoft\\VisualStudio\\" + instance + "\\NewProjectDialog\\MRUSettingsLocalProjectLocationEntries", true);
 					key5 = regKey.OpenSubKey("Software\\Microsoft\\VisualStudio\\" + instance + "\\NewProjectDialog\\MRUSettingsRecentlyUsedTemplates", true);
-					textBox3 = txtLog;
-					textBox2 = textBox3;
-					textBox3.Text = textBox2.Text + "Clean Process Started...\r\n";
+					txtLog.Text += "Clean Process Started...\r\n";
 					bool flag = regKey != null;
 					if (flag)
 					{
@@ -242,13 +232,9 @@ namespace Vacuum
 						xmlDocument.PreserveWhitespace = true;
 						xmlDocument.Save(path + "\\ApplicationPrivateSettings.xml");
 						wait(2000);
-						textBox3 = txtLog;
-						textBox2 = textBox3;
-						textBox3.Text = textBox2.Text + "### Clean Success ###\r\n";
+						txtLog.Text += "### Clean Success ###\r\n";
 						BtnClean.Enabled = false;
-						textBox3 = txtLog;
-						textBox2 = textBox3;
-						textBox3.Text = textBox2.Text + "Closing Registry Keys...\r\n";
+						txtLog.Text += "Closing Registry Keys...\r\n";
 						bool flag13 = key1 != null;
 						if (flag13)
 						{
@@ -279,17 +265,13 @@ namespace Vacuum
 						{
 							regKey.Close();
 						}
-						textBox3 = txtLog;
-						textBox2 = textBox3;
-						textBox3.Text = textBox2.Text + "Unmounting Registry Hive...\r\n";
+						txtLog.Text += "Unmounting Registry Hive...\r\n";
 						bool flag19 = retVal == 0;
 						if (flag19)
 						{
 							retVal = API.RegUnLoadKey(API.HKEY_USERS, ref strLoadedHiveName);
 						}
-						textBox3 = txtLog;
-						textBox2 = textBox3;
-						textBox3.Text = textBox2.Text + "### Finished !!! ###";
+						txtLog.Text += "### Finished !!! ###";
 					}
 				}
 			}
@@ -297,9 +279,7 @@ namespace Vacuum
 			{
 				ProjectData.SetProjectError(ex);
 				Exception ex2 = ex;
-				TextBox textBox4 = txtLog;
-				TextBox textBox2 = textBox4;
-				textBox4.Text = textBox2.Text + ex2.ToString() + "\r\n";
+				txtLog.Text += ex2.ToString() + "\r\n";
 				BtnClean.Enabled = true;
 				foreach (RegistryKey key in new[] { key1, key2, key3, key4, key5, regKey })
 				{
