@@ -88,7 +88,6 @@ namespace Vacuum
 				catch (Exception ex)
 				{
 					ProjectData.SetProjectError(ex);
-					Exception ex2 = ex;
 					MessageBox.Show("Error opening donation link...");
 					ProjectData.ClearProjectError();
 				}
@@ -211,7 +210,6 @@ namespace Vacuum
 							}
 						}
 					}
-					string text6 = "[]";
 					XmlDocument xmlDocument = new XmlDocument();
 					xmlDocument.XmlResolver = null;
 					using (FileStream fileStream = new FileStream(path + "\\ApplicationPrivateSettings.xml", FileMode.Open, FileAccess.ReadWrite))
@@ -220,13 +218,12 @@ namespace Vacuum
 					}
 					checked
 					{
-						foreach (object obj in xmlDocument.SelectNodes("//collection"))
+						foreach (XmlNode xmlNode in xmlDocument.SelectNodes("//collection"))
 						{
-							XmlNode xmlNode = (XmlNode)obj;
 							bool flag12 = Operators.CompareString(xmlNode.Attributes["name"].Value, "CodeContainers.Offline", false) == 0;
 							if (flag12)
 							{
-								xmlNode.ChildNodes.Item(0).InnerText = text6;
+								xmlNode.ChildNodes.Item(0).InnerText = "[]";
 							}
 						}
 						xmlDocument.PreserveWhitespace = true;
@@ -278,8 +275,7 @@ namespace Vacuum
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception ex2 = ex;
-				txtLog.Text += ex2.ToString() + "\r\n";
+				txtLog.Text += ex.ToString() + "\r\n";
 				BtnClean.Enabled = true;
 				foreach (RegistryKey key in new[] { key1, key2, key3, key4, key5, regKey })
 				{
