@@ -216,60 +216,57 @@ namespace Vacuum
 					{
 						xmlDocument.Load(fileStream);
 					}
-					checked
+					foreach (XmlNode xmlNode in xmlDocument.SelectNodes("//collection"))
 					{
-						foreach (XmlNode xmlNode in xmlDocument.SelectNodes("//collection"))
+						bool flag12 = Operators.CompareString(xmlNode.Attributes["name"].Value, "CodeContainers.Offline", false) == 0;
+						if (flag12)
 						{
-							bool flag12 = Operators.CompareString(xmlNode.Attributes["name"].Value, "CodeContainers.Offline", false) == 0;
-							if (flag12)
-							{
-								xmlNode.ChildNodes.Item(0).InnerText = "[]";
-							}
+							xmlNode.ChildNodes.Item(0).InnerText = "[]";
 						}
-						xmlDocument.PreserveWhitespace = true;
-						xmlDocument.Save(path + "\\ApplicationPrivateSettings.xml");
-						wait(2000);
-						txtLog.Text += "### Clean Success ###\r\n";
-						BtnClean.Enabled = false;
-						txtLog.Text += "Closing Registry Keys...\r\n";
-						bool flag13 = key1 != null;
-						if (flag13)
-						{
-							key1.Close();
-						}
-						bool flag14 = key2 != null;
-						if (flag14)
-						{
-							key2.Close();
-						}
-						bool flag15 = key3 != null;
-						if (flag15)
-						{
-							key3.Close();
-						}
-						bool flag16 = key4 != null;
-						if (flag16)
-						{
-							key4.Close();
-						}
-						bool flag17 = key5 != null;
-						if (flag17)
-						{
-							key5.Close();
-						}
-						bool flag18 = regKey != null;
-						if (flag18)
-						{
-							regKey.Close();
-						}
-						txtLog.Text += "Unmounting Registry Hive...\r\n";
-						bool flag19 = retVal == 0;
-						if (flag19)
-						{
-							retVal = API.RegUnLoadKey(API.HKEY_USERS, ref strLoadedHiveName);
-						}
-						txtLog.Text += "### Finished !!! ###";
 					}
+					xmlDocument.PreserveWhitespace = true;
+					xmlDocument.Save(path + "\\ApplicationPrivateSettings.xml");
+					wait(2000);
+					txtLog.Text += "### Clean Success ###\r\n";
+					BtnClean.Enabled = false;
+					txtLog.Text += "Closing Registry Keys...\r\n";
+					bool flag13 = key1 != null;
+					if (flag13)
+					{
+						key1.Close();
+					}
+					bool flag14 = key2 != null;
+					if (flag14)
+					{
+						key2.Close();
+					}
+					bool flag15 = key3 != null;
+					if (flag15)
+					{
+						key3.Close();
+					}
+					bool flag16 = key4 != null;
+					if (flag16)
+					{
+						key4.Close();
+					}
+					bool flag17 = key5 != null;
+					if (flag17)
+					{
+						key5.Close();
+					}
+					bool flag18 = regKey != null;
+					if (flag18)
+					{
+						regKey.Close();
+					}
+					txtLog.Text += "Unmounting Registry Hive...\r\n";
+					bool flag19 = retVal == 0;
+					if (flag19)
+					{
+						retVal = API.RegUnLoadKey(API.HKEY_USERS, ref strLoadedHiveName);
+					}
+					txtLog.Text += "### Finished !!! ###";
 				}
 			}
 			catch (Exception ex)
