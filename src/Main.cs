@@ -56,8 +56,8 @@ namespace Vacuum
 					{
 						txtLog.Text = "Searching Folders...\r\n";
 						Regex regex = new Regex(@"^(?=.*\d)(?=.*[a-zA-Z]).{4,8}$");
-						string text = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft\\VisualStudio");
-						DirectoryInfo di = new DirectoryInfo(text);
+						string visualStudioFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft\\VisualStudio");
+						DirectoryInfo di = new DirectoryInfo(visualStudioFolder);
 						DirectoryInfo[] directories = di.GetDirectories();
 						int num = 0;
 						int num2 = directories.Length - 1;
@@ -67,7 +67,7 @@ namespace Vacuum
 							bool flag2 = directoryInfo.Name.StartsWith("15.0_") && regex.IsMatch(directoryInfo.Name.Substring(5));
 							if (flag2)
 							{
-								path = text + "\\" + directoryInfo.Name;
+								path = visualStudioFolder + "\\" + directoryInfo.Name;
 								txtLog.Text += "Path Located:\r\n" + path + "\r\n";
 								txtLog.Text += "### Press Clean to start the process... ###\r\n";
 							}
